@@ -1,0 +1,527 @@
+using UnityEngine;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+
+/// <summary>
+/// Networked game screen where one side is the host's and the other the client's; the board is
+/// stored as [row, column], i.e. mBoard[y, x].
+/// </summary>
+public class GameLanWifi : GameInterface
+{
+	public static GameLanWifi Instance {
+		get;
+		set;
+	}
+	private MoveGenerator mMoveGen;
+	
+	Text textInfo;
+	Client client;
+	bool isMyTurn;
+	float winTime;
+    public Transform chatMessageContainer;
+    public GameObject messagePrefab;
+
+	void Awake(){
+		mMoveGen = new MoveGenerator ();
+		// Ten rows by nine columns; a zero cell means empty, nonzero values are piece codes from
+		// Define.
+		mBoard = new byte[10, 9];
+
+		arrPieces = new List<GameObject> ();
+		arrRelatePieces = new List<GameObject> ();
+
+		textInfo = GameObject.Find ("Canvas/Text").GetComponent<Text> ();
+	}
+
+	// Use this for initialization
+	void Start ()
+    {
+        SoundManger.Instance.playSoundBGGame();
+
+        Instance = this;
+        isFinishGame = false;
+
+		client = FindObjectOfType<Client> ();
+       
+		if( client ) {
+			// The host plays red and the joining client plays black; with no Client present the
+			// game defaults to red.
+			isRed = client.isHost;
+		} else {
+			isRed = true;
+		}
+
+		cam = GameObject.FindWithTag("MainCamera").GetComponent<Camera> ();
+
+		//neu client la host thi la quan Do
+		//neu client khong phai la host(client) thi la quan Den
+		if( !isRed ) {
+			// For black the camera is mirrored through z and its yaw set to zero so black's side
+			// of the board is nearest the player.
+			Transform camTransform = cam.transform;
+			camTransform.position = new Vector3 (camTransform.localPosition.x, camTransform.localPosition.y, -camTransform.localPosition.z);
+			camTransform.eulerAngles = new Vector3( camTransform.eulerAngles.x, 0, camTransform.eulerAngles.z);
+
+		}
+
+		// Red always moves first, so only the red player starts with the turn.
+		isMyTurn = isRed;
+
+		Transform boardTransform = GameObject.Find ("Board").transform;
+		for (int i = 0; i < 10; i++) {
+			for (int j = 0; j < 9; j++) {
+				// Only nonzero cells get a piece object; codes 8 and 1 are the kings that
+				// checkMate looks for.
+				if (Define.byInitChessBoard [i, j] != 0) {
+					mBoard [i, j] = Define.byInitChessBoard [i, j];
+                    GameObject pieceObj;
+					switch (mBoard [i, j]) {
+					case 14:
+                        pieceObj = Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 11:
+                        pieceObj = Instantiate (piecePhaoRed, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 9:
+                        pieceObj = Instantiate (pieceXeRed, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 10:
+                        pieceObj = Instantiate (pieceMaRed, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 13:
+                        pieceObj = Instantiate (pieceTinhRed, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 12:
+                        pieceObj = Instantiate (pieceSiRed, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 8:
+                        pieceObj = Instantiate (pieceTuongRed, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 7:
+                        pieceObj = Instantiate (pieceTotBlack, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 4:
+                        pieceObj = Instantiate (piecePhaoBlack, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 2:
+                        pieceObj = Instantiate (pieceXeBlack, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 3:
+                        pieceObj = Instantiate (pieceMaBlack, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 6:
+                        pieceObj = Instantiate (pieceTinhBlack, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 5:
+                        pieceObj = Instantiate (pieceSiBlack, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+					case 1:
+                        pieceObj = Instantiate (pieceTuongBlack, Vector3.zero, Quaternion.identity) as GameObject;
+						break;
+
+                    // An unknown code still gets a red pawn model so pieceObj is always assigned.
+                    default:
+                        pieceObj = Instantiate(pieceTotRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        break;
+
+                }
+
+				pieceObj.transform.parent = boardTransform;
+				pieceObj.GetComponent<InfoObj> ().updatePos (i, j);
+				pieceObj.GetComponent<InfoObj> ().value = mBoard [i, j];
+				pieceObj.GetComponent<InfoObj> ().isOut = false;
+
+				arrPieces.Add (pieceObj);
+				}
+			}
+		}
+
+        // Chat panel visibility is kept in PlayerPrefs under "chatdlg"; it defaults to shown (1)
+        // when never saved.
+        bool dlgShow = PlayerPrefs.GetInt("chatdlg", 1) > 0;
+        GameObject chatTransform = GameObject.Find("Canvas").transform.Find("Chat").gameObject;
+        chatTransform.SetActive(dlgShow);
+    }
+
+	public void showToast(string str){
+		textInfo.text = str;
+	}
+
+	public void backMenu() {
+		Server objServer = FindObjectOfType<Server> ();
+		Client objClient = FindObjectOfType<Client> ();
+		if( objServer ) {
+			Destroy (objServer.gameObject);
+		}
+		if( objClient ) {
+			Destroy (objClient.gameObject);
+		}
+
+		// Server and Client objects are destroyed before leaving so a new connection can be made
+		// from the menu.
+		Application.LoadLevel ("multiplayer_menu");
+
+        
+	}
+
+    public void clickShowChatDlg()
+    {
+        GameObject chatTransform = GameObject.Find("Canvas").transform.Find("Chat").gameObject;
+        if (chatTransform.activeInHierarchy)
+        {
+            chatTransform.SetActive(false);
+        }
+        else
+        {
+            chatTransform.SetActive(true);
+        }
+        // Saves the state after toggling, so the next game opens the chat the same way.
+        PlayerPrefs.SetInt("chatdlg", chatTransform.activeInHierarchy ? 1 : 0);
+        PlayerPrefs.Save();
+    }
+
+    void MakeMove(int nFromX, int nFromY, int nToX, int nToY){
+		// Moves use (x, y) arguments but index the board as [y, x].
+		byte nChessman = mBoard [nFromY, nFromX];
+
+		foreach (GameObject piece in arrPieces) {
+			InfoObj info = piece.GetComponent<InfoObj> ();
+			if (info.isOut) {
+				continue;
+			}
+			// Matching on position and value among pieces still in play keeps captured pieces left
+			// at the same square from being picked.
+			if (info.x == nFromX && info.y == nFromY && info.value == nChessman) {
+				pieceChoose = piece.transform;
+				break;
+			}
+		}
+
+		//an quan khac
+		pieceDelete = null;
+		// The captured piece is flagged out here, before the animation, so later lookups skip it.
+		if (mBoard [nToY, nToX] != 0) {
+			foreach (GameObject piece in arrPieces) {
+				InfoObj info = piece.GetComponent<InfoObj> ();
+				if (info.isOut) {
+					continue;
+				}
+				if (info.x == nToX && info.y == nToY && info.value == mBoard [nToY, nToX]) {
+					pieceDelete = piece.transform;
+					pieceDelete.GetComponent<InfoObj> ().isOut = true;
+					break;
+				}
+			}
+		}
+
+		// Example: nToX = 2 gives x = OFFX + 2 * PIECE_WIDTH; the piece glides here in Update.
+		targetMove = new Vector3 (Game.OFFX + Game.PIECE_WIDTH * nToX, 0, Game.OFFY + Game.PIECE_HEIGHT * nToY);
+
+		// The board is updated at once even though the visual move finishes later.
+		mBoard [nToY, nToX] = nChessman;
+		mBoard [nFromY, nFromX] = 0;
+        SoundManger.Instance.playSoundMoving();
+	}
+
+	/// <summary>
+	/// Returns 1 when a move for side 0 lands on code 8, -1 when a move for any other side lands on
+	/// code 1, otherwise 0; it also shows or hides the two battle markers.
+	/// </summary>
+	int checkMate(byte[,] position, int nSide){
+
+		int nGenMoveCount = mMoveGen.CreatePossibleMove (position, 0, nSide);
+
+		for (int i = 0; i < nGenMoveCount; i++) {
+			// To is the attacked square and From the attacking piece; the markers go on both.
+			CHESSMANPOS stSrc = mMoveGen.m_MoveList [0] [i].To;
+			//lay vi tri cua quan co dang bi chieu
+			CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].From;
+			if (position [stSrc.y, stSrc.x] == 8 && nSide == 0) {
+				battleEffect1.SetActive (true);
+				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stSrc.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stSrc.y);
+				battleEffect2.SetActive (true);
+				battleEffect2.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y);
+				
+				return 1;
+			} else if (position [stSrc.y, stSrc.x] == 1 && nSide != 0) {
+				battleEffect1.SetActive (true);
+				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stSrc.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stSrc.y);
+				battleEffect2.SetActive(true);
+				battleEffect2.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y);
+				
+				return -1;
+			}
+		}
+		battleEffect1.SetActive (false);
+		battleEffect2.SetActive (false);
+		return 0;
+	}
+	// Update is called once per frame
+	void Update () {
+		if (isFinishGame) {
+			// Three seconds after the game ends, the network objects are torn down.
+			if (Time.time - winTime > 3) {
+				Server objServer = FindObjectOfType<Server> ();
+				Client objClient = FindObjectOfType<Client> ();
+				if (objServer) {
+					Destroy (objServer.gameObject);
+				}
+				if (objClient) {
+					Destroy (objClient.gameObject);
+				}
+			}
+			return;
+		}
+
+		// While a piece is animating, clicks are ignored.
+		if (isEffectMoving) {
+			//dang chay hieu ung, khong cho click chuot
+			Vector3 dirVec = targetMove - pieceChoose.position;
+			dirVec.y = 0;
+			// Moves at 5 units per second in the horizontal plane; it stops once within 0.1 of the
+			// target.
+			pieceChoose.position += dirVec.normalized * Time.deltaTime * 5;
+			if (dirVec.magnitude < 0.1f) {
+				isEffectMoving = false;
+				if (pieceDelete != null) {
+					pieceDelete.GetComponent<InfoObj> ().isOut = true;
+				}
+				updatePosPieces();
+
+				// Checked after every finished move, whichever side moved.
+				if (checkMate (mBoard, 1) != 0) {
+					StartCoroutine(effectCheckMate ());	
+				}
+			}
+			return;
+		}
+
+		// Input is taken only on this player's turn; TryMove flips the turn for both sides.
+		if (!isMyTurn) {
+			return;
+		}
+
+		if (Input.GetMouseButtonDown (0)) {
+			RaycastHit hit = new RaycastHit ();
+
+			if (Physics.Raycast (cam.ScreenPointToRay (Input.mousePosition), out hit)) {
+				string nameTarget = hit.collider.transform.GetComponent<InfoObj> ().name;
+
+				if (nameTarget == "Board") {
+					//choice chess board
+					int posX = (int)((hit.point.x - Game.OFFX + Game.PIECE_WIDTH / 2) / Game.PIECE_WIDTH);
+					int posY = (int)((hit.point.z - Game.OFFY + Game.PIECE_HEIGHT / 2) / Game.PIECE_HEIGHT);
+
+					// A click outside the 9 by 10 grid drops the current selection.
+					if (posX < 0 || posY < 0 || posX >= 9 || posY >= 10) {
+						isSelectPiece = false;
+						return;
+					}
+
+					if (isRed) {
+						//*********************************TOI LA QUAN DO***********************
+						if (mBoard [posY, posX] != 0) {
+							if (Define.IsRed (mBoard [posY, posX])) {
+								//quan co do
+								isSelectPiece = true;
+								lastX = posX;
+								lastY = posY;
+
+								foreach (GameObject objRelate in arrRelatePieces) {
+									Destroy (objRelate);
+								}
+								arrRelatePieces.Clear ();
+
+								// The last argument selects the side (1 here for red, 0 for
+								// black); the possible moves land in m_MoveList[0] and each gets a
+								// marker.
+								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, 1);
+								for (int i = 0; i < nMoveCount; i++) {
+									CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].To;
+									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity) as GameObject;
+									arrRelatePieces.Add (objRelate);
+								}
+
+								effectSelect.SetActive (true);
+								effectSelect.transform.position = new Vector3 (Game.OFFX + Game.PIECE_WIDTH * posX, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * posY);
+							} else {
+								//quan co den
+								if (isSelectPiece) {
+									//da chon quan truoc do
+									//kiem tra quan vua chon
+									if (mMoveGen.IsValidMove (mBoard, lastX, lastY, posX, posY)) {
+										effectSelect.SetActive (false);
+										//la nuoc di hop le
+										clientSendMove (lastX, lastY, posX, posY);
+									}
+								}
+							}
+						} else {
+							//khong phai la quan co, sua ban co thi phai tra lai mau ban co
+							effectSelect.SetActive (false);
+							foreach (GameObject objRelate in arrRelatePieces) {
+								Destroy (objRelate);
+							}
+							arrRelatePieces.Clear ();
+
+							//khong phai quan co, co the o ngoai ban co
+							if (isSelectPiece) {
+								//da chon quan nao truoc do roi
+								if (mMoveGen.IsValidMove (mBoard, lastX, lastY, posX, posY)) {
+									effectSelect.SetActive (false);
+									//la nuoc di hop le
+									clientSendMove (lastX, lastY, posX, posY);
+								}
+
+								// Clicking an empty square always ends the selection, whether or
+								// not a move was sent.
+								isSelectPiece = false;
+							}
+						}
+					} else {
+						//*********************************TOI LA QUAN DEN***********************
+
+						if (mBoard [posY, posX] != 0) {
+							if (Define.IsBlack (mBoard [posY, posX])) {
+                                SoundManger.Instance.playSoundChoosePiece();
+                                //quan co grey
+                                isSelectPiece = true;
+								lastX = posX;
+								lastY = posY;
+
+								foreach (GameObject objRelate in arrRelatePieces) {
+									Destroy (objRelate);
+								}
+								arrRelatePieces.Clear ();
+
+								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, 0);
+								for (int i = 0; i < nMoveCount; i++) {
+									CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].To;
+									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity) as GameObject;
+									arrRelatePieces.Add (objRelate);
+								}
+
+								effectSelect.SetActive (true);
+								effectSelect.transform.position = new Vector3 (Game.OFFX + Game.PIECE_WIDTH * posX, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * posY);
+							} else {
+								//quan co trang
+								if (isSelectPiece) {
+									//kiem tra quan vua chon
+									if (mMoveGen.IsValidMove (mBoard, lastX, lastY, posX, posY)) {
+                                        SoundManger.Instance.playSoundChoosePiece();
+                                        effectSelect.SetActive (false);
+										//la nuoc di hop le
+										clientSendMove (lastX, lastY, posX, posY);
+									}
+								}
+							}
+						} else {
+							//khong phai quan co, sua ban co thi phai tra lai mau ban co
+							effectSelect.SetActive (false);
+							foreach (GameObject objRelate in arrRelatePieces) {
+								Destroy (objRelate);
+							}
+							arrRelatePieces.Clear ();
+
+							//khong phai quan co, co the o ngoai ban co
+							if (isSelectPiece) {
+                                //da chon quan nao truoc do roi
+                                if (mMoveGen.IsValidMove (mBoard, lastX, lastY, posX, posY)) {
+                                    SoundManger.Instance.playSoundChoosePiece();
+                                    effectSelect.SetActive (false);
+									//la nuoc di hop le
+									clientSendMove (lastX, lastY, posX, posY);
+								}
+
+								isSelectPiece = false;
+							}
+						}
+					}
+				}
+			} 
+		}
+	}
+
+	/// <summary>
+	/// Message format is "CMOV|startX|startY|endX|endY", for example "CMOV|1|2|4|2".
+	/// </summary>
+	void clientSendMove(int startX, int startY, int endX, int endY){
+		//kiem tra nuoc di va phai truyen cho ca 2 client
+		string strData = "CMOV|";
+		strData += startX.ToString () + "|";
+		strData += startY.ToString () + "|";
+		strData += endX.ToString () + "|";
+		strData += endY.ToString ();
+		
+		Debug.Log (strData);
+		if (client) {
+			client.Send (strData);		
+		}
+	}
+	/// <summary>
+	/// Entry point for relayed moves from both players, so it checks bounds and validity again
+	/// before changing the board.
+	/// </summary>
+	public void TryMove(int startX, int startY, int endX, int endY){
+		if (!IsOnBoard (startX, startY) || !IsOnBoard (endX, endY)) {
+			return;
+		}
+		if (mBoard [startY, startX] == 0 || !mMoveGen.IsValidMove (mBoard, startX, startY, endX, endY)) {
+			return;
+		}
+		MakeMove (startX, startY, endX, endY);
+		isEffectMoving = true;
+		foreach (GameObject objRelate in arrRelatePieces) {
+			Destroy (objRelate);
+		}
+		arrRelatePieces.Clear ();
+
+		// Each applied move passes the turn, keeping both clients in step.
+		isMyTurn = !isMyTurn;
+	}
+
+	private bool IsOnBoard(int x, int y){
+		return x >= 0 && y >= 0 && x < 9 && y < 10;
+	}
+
+    public void ChatMessage(string msg)
+    {
+        GameObject chatObj = Instantiate(messagePrefab);
+        chatObj.transform.localScale = new Vector3(1, 1, 1);
+        chatObj.transform.SetParent(chatMessageContainer);
+        // Keeps at most 20 messages by removing the oldest once the 21st is added.
+        if(chatMessageContainer.childCount > 20)
+        {
+            Destroy(chatMessageContainer.GetChild(0).gameObject);
+        }
+        chatObj.GetComponentInChildren<Text>().text = msg;
+    }
+
+    public void SendChatMessage()
+    {
+        InputField chatInput = GameObject.Find("MessageInput").GetComponent<InputField>();
+        // Empty input is ignored; the message appears locally only when the server echoes "CMSG".
+        if (chatInput.text == string.Empty)
+            return;
+        client.Send("CMSG|" + chatInput.text);
+        chatInput.text = string.Empty;
+        return;
+    }
+
+
+}
