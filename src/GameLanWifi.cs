@@ -302,9 +302,10 @@ public class GameLanWifi : GameInterface
 					pieceDelete.GetComponent<InfoObj> ().isOut = true;
 				}
 				updatePosPieces();
+				winTime = Time.time;
 
 				// Checked after every finished move, whichever side moved.
-				if (checkMate (mBoard, 1) != 0) {
+				if (checkMate (mBoard, 1) != 0 || checkMate (mBoard, 0) != 0) {
 					StartCoroutine(effectCheckMate ());	
 				}
 			}
