@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -93,17 +94,16 @@ public static class Host
 			method.Invoke(game, null);
 	}
 
-	/// <summary>Whether the game script is moving a piece or searching.</summary>
+	/// <summary>Whether the game script is moving a piece or searching, in a game not yet over.</summary>
 	static bool Busy()
 	{
+		Dictionary<string, object> fields = new Dictionary<string, object>();
 		for (System.Type type = game ? game.GetType() : typeof(MonoBehaviour); type != typeof(MonoBehaviour); type = type.BaseType)
-			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)) {
-				object v = f.GetValue(game);
-				if ((f.Name == "isEffectMoving" || f.Name == "isEffectCpuMoving") && (bool)v
-					|| f.Name == "searching" && (int)v != 0 || v is Thread && ((Thread)v).IsAlive)
-					return true;
-			}
-		return false;
+			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+				fields[f.Name] = f.GetValue(game);
+		Func<string, bool> flag = name => fields.ContainsKey(name) && (bool)fields[name];
+		return fields.Values.Any(v => v is Thread && ((Thread)v).IsAlive)
+			|| !flag("isFinishGame") && (flag("isEffectMoving") || flag("isEffectCpuMoving"));
 	}
 
 	/// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -5,14 +6,22 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
 	// GameLanWifi in the example's scene, with a real Server and Client on a loopback port: the host
 	// alone sees its own moves and chat come back through the server.
-	public class LanTests
+	public class LanTests : IDisposable
 	{
 		StringBuilder log = new StringBuilder();
+
+		// Closes the sockets, and leaves the host as the other tests expect it.
+		public void Dispose() {
+			Engine.Reset();
+			Host.network = false;
+			Engine.Output = Console.WriteLine;
+		}
 
 		string Start(params string[] prefs) {
 			Engine.Reset();
@@ -98,6 +107,7 @@ namespace Tests
 			Host.Type("0 8");
 			Send("CMOV|4|2|4|9");
 			Assert.Contains("open: GameOver", Host.Screen());
+			Assert.NotNull(Object.FindObjectOfType<Server>());
 			for (int i = 0; i < 200; i++)
 				Engine.Frame();
 			Assert.Null(Object.FindObjectOfType<Server>());
