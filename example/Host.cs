@@ -51,6 +51,7 @@ public static class Host
 		}
 		PlayerPrefs.Save();
 		string[] mode = args.Where(a => !a.Contains("=")).ToArray();
+		network = false;
 		Engine.Scenes["game"] = Scene.BuildGame;
 		if (mode.Length == 1 && mode[0] == "cpu") {
 			Engine.LoadScene("game");
