@@ -123,57 +123,28 @@ public class GameInterface: MonoBehaviour
 			}
 		}
 
-        // The winner decided here is the piece colour. The win or lose sound is chosen from the
-        // player's side.
-        int check = isGameOver(mBoard);
-        if (check == 1)
-        {
-            GameObject.Find("Canvas").transform.Find("GameOver").gameObject.SetActive(true);
-            GameObject.Find("Canvas").transform.Find("GameOver/Title").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("victory");
-            GameObject.Find("Canvas").transform.Find("GameOver/Text").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("youwin");
-            if (isRed)
-                SoundManger.Instance.playSoundWin();
-            else
-                SoundManger.Instance.playSoundLose();
-
-        }
-        else if (check == -1)
-        {
-            GameObject.Find("Canvas").transform.Find("GameOver").gameObject.SetActive(true);
-            GameObject.Find("Canvas").transform.Find("GameOver/Text").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("youlose"); ;
-            if (!isRed)
-                SoundManger.Instance.playSoundWin();
-            else
-                SoundManger.Instance.playSoundLose();
-        }
-
+        setGameOver(isGameOver(mBoard));
     }
 
     /// <summary>
-    /// Same screens as in updatePosPieces, but for a result decided outside the board, such as the
-    /// repeated-check loss.
+    /// Shows the game-over screen for the winning colour, 1 red or -1 black, from the board or from
+    /// outside it, such as the repeated-check loss. The texts and the sound follow the player's side.
     /// </summary>
     protected void setGameOver(int gover)
     {
-        if (gover == 1)
+        if (gover == (isRed ? 1 : -1))
         {
             GameObject.Find("Canvas").transform.Find("GameOver").gameObject.SetActive(true);
             GameObject.Find("Canvas").transform.Find("GameOver/Title").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("victory");
             GameObject.Find("Canvas").transform.Find("GameOver/Text").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("youwin");
-            if (isRed)
-                SoundManger.Instance.playSoundWin();
-            else
-                SoundManger.Instance.playSoundLose();
+            SoundManger.Instance.playSoundWin();
 
         }
-        else if (gover == -1)
+        else if (gover != 0)
         {
             GameObject.Find("Canvas").transform.Find("GameOver").gameObject.SetActive(true);
             GameObject.Find("Canvas").transform.Find("GameOver/Text").GetComponent<Text>().text = LocalizationManager.instance.GetLocalizedValue("youlose"); ;
-            if (!isRed)
-                SoundManger.Instance.playSoundWin();
-            else
-                SoundManger.Instance.playSoundLose();
+            SoundManger.Instance.playSoundLose();
         }
     }
 

@@ -117,16 +117,19 @@ public class GameTests
 		}
 	}
 
-	[Fact]
-	public void TakingTheKingEndsTheGame()
+	[Theory]
+	[InlineData(0, 0, 9)]
+	[InlineData(1, 9, 0)]
+	public void TakingTheKingEndsTheGame(int side, int theirs, int ours)
 	{
-		Start();
-		Setup(4, 0, Define.BLACK_K, 3, 9, Define.RED_K, 4, 5, Define.RED_XE);
+		Start("side=" + side);
+		byte king = side == 0 ? Define.RED_K : Define.BLACK_K;
+		Setup(4, theirs, Define.RED_K + Define.BLACK_K - king, 3, ours, king, 4, 5, king + 1);
 		Host.Type("4 5");
-		string screen = Host.Type("4 0");
+		string screen = Host.Type("4 " + theirs);
 		Assert.Contains("open: GameOver\nGameOver/Title: Victory\nGameOver/Text: You win!", screen);
 		Assert.Contains("sound: win", output);
-		Assert.Equal(screen, Host.Type("3 9"));
+		Assert.Equal(screen, Host.Type("3 " + ours));
 	}
 
 	[Fact]
