@@ -17,7 +17,7 @@ using UnityEngine;
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute { }
 
-public enum PhotonTargets { All, Others }
+public enum PhotonTargets { All }
 
 public class PhotonPlayer
 {
@@ -42,8 +42,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
 		PhotonNetwork.Send(new JObject { ["view"] = viewID, ["method"] = methodName, ["args"] = new JArray(parameters) });
-		if (target == PhotonTargets.All)
-			Invoke(methodName, parameters);
+		Invoke(methodName, parameters);
 	}
 
 	internal void Invoke(string methodName, object[] parameters)

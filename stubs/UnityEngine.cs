@@ -69,10 +69,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled = true;
-	}
+	public class Behaviour : Component { }
 
 	public class MonoBehaviour : Behaviour
 	{
@@ -118,8 +115,6 @@ namespace UnityEngine
 		public bool activeSelf { get { return active; } }
 		public string tag = "Untagged";
 		public Transform transform { get; private set; }
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
 		{
@@ -229,9 +224,7 @@ namespace UnityEngine
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator *(float d, Vector3 a) { return a * d; }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-		public override string ToString() { return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ", " + z.ToString("0.00") + ")"; }
 	}
 
 	public struct Quaternion
@@ -253,10 +246,10 @@ namespace UnityEngine
 
 	public class Collider : Component { }
 
-	/// <summary>A box on the board plane: center (from the transform's position) and size, in world units.</summary>
+	/// <summary>A box of the given size around its transform's position.</summary>
 	public class BoxCollider : Collider
 	{
-		public Vector3 center, size = new Vector3(1, 1, 1);
+		public Vector3 size = new Vector3(1, 1, 1);
 	}
 
 	/// <summary>Looks straight down: a screen point (x, y) is the board-plane point (x, z).</summary>
@@ -273,7 +266,7 @@ namespace UnityEngine
 			hit = new RaycastHit();
 			foreach (BoxCollider box in Engine.Active().SelectMany(go => go.components).OfType<BoxCollider>())
 			{
-				Vector3 c = box.transform.position + box.center;
+				Vector3 c = box.transform.position;
 				if (Math.Abs(ray.origin.x - c.x) <= box.size.x / 2 && Math.Abs(ray.origin.z - c.z) <= box.size.z / 2)
 				{
 					hit.collider = box;
@@ -360,9 +353,6 @@ namespace UnityEngine
 	/// <summary>Plays nothing: prints the clip's name.</summary>
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
-		public bool loop;
-		public void Play() { PlayOneShot(clip); }
 		public void PlayOneShot(AudioClip audio) { Engine.Output("sound: " + audio.name); }
 	}
 
@@ -481,7 +471,7 @@ namespace UnityEngine
 
 		static List<MonoBehaviour> Behaviours()
 		{
-			return Active().SelectMany(go => go.components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
+			return Active().SelectMany(go => go.components).OfType<MonoBehaviour>().ToList();
 		}
 
 		public static void Frame()
