@@ -116,8 +116,9 @@ public static class Host
 		panels = panels ?? Panels(false);
 		for (int frames = 0, quiet = 0; frames < 6000 && quiet < (network ? 25 : 3); frames++) {
 			Engine.Frame();
-			quiet = Engine.Waiting > 0 || Busy() ? 0 : quiet + 1;
-			if (network || Busy())
+			bool busy = Busy();
+			quiet = Engine.Waiting > 0 || busy ? 0 : quiet + 1;
+			if (network || busy)
 				Thread.Sleep(4);
 			if (!Engine.Scenes.ContainsKey(Engine.SceneName))
 				break;
@@ -142,10 +143,10 @@ public static class Host
 		return s.ToString();
 	}
 
-	static string Cell(int col, int row)
+	static string Cell(List<GameObject> active, int col, int row)
 	{
 		char left = ' ', mid = '.', right = ' ';
-		foreach (GameObject go in Engine.Active()) {
+		foreach (GameObject go in active) {
 			Vector3 p = go.transform.position;
 			if ((int)Math.Round((p.x - Game.OFFX) / Game.PIECE_WIDTH) != col || (int)Math.Round((p.z - Game.OFFY) / Game.PIECE_HEIGHT) != row)
 				continue;
@@ -177,8 +178,9 @@ public static class Host
 		bool fromRed = Math.Abs(cam.transform.eulerAngles.y - 180) < 1;
 		int[] cols = Enumerable.Range(0, 9).Select(c => fromRed ? 8 - c : c).ToArray();
 		s.Append("    " + string.Concat(cols.Select(c => " " + c + " ")) + "\n");
+		List<GameObject> active = Engine.Active().ToList();
 		foreach (int row in Enumerable.Range(0, 10).Select(r => fromRed ? r : 9 - r))
-			s.Append(" " + row + "  " + string.Concat(cols.Select(c => Cell(c, row))) + "\n");
+			s.Append(" " + row + "  " + string.Concat(cols.Select(c => Cell(active, c, row))) + "\n");
 		s.Append(Panels(true));
 		return s.ToString();
 	}
