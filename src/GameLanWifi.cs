@@ -510,7 +510,7 @@ public class GameLanWifi : GameInterface
         {
             Destroy(chatMessageContainer.GetChild(0).gameObject);
         }
-        chatObj.GetComponentInChildren<Text>().text = msg;
+        chatObj.GetComponentInChildren<Text>(true).text = msg;
     }
 
     public void SendChatMessage()

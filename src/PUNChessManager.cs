@@ -787,7 +787,7 @@ public class PUNChessManager : Photon.PunBehaviour
 		
 		go.transform.SetParent(chatMessageContainer);
 		go.transform.localScale = new Vector3(1,1,1);
-		go.GetComponentInChildren<Text>().text = msg;
+		go.GetComponentInChildren<Text>(true).text = msg;
 		
 		// At most 20 chat lines are kept; the oldest is destroyed when the count goes over.
 		if(chatMessageContainer.childCount > 20)

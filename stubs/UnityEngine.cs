@@ -60,7 +60,7 @@ namespace UnityEngine
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 		public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
-		public T GetComponentInChildren<T>() where T : Component { return gameObject.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive = false) where T : Component { return gameObject.GetComponentInChildren<T>(includeInactive); }
 		internal Component CloneTo(GameObject owner)
 		{
 			Component c = (Component)MemberwiseClone();
@@ -141,13 +141,13 @@ namespace UnityEngine
 
 		public T GetComponent<T>() where T : Component { return components.OfType<T>().FirstOrDefault(); }
 
-		public T GetComponentInChildren<T>() where T : Component
+		public T GetComponentInChildren<T>(bool includeInactive = false) where T : Component
 		{
-			if (!activeInHierarchy)
+			if (!includeInactive && !activeInHierarchy)
 				return null;
 			T c = GetComponent<T>();
 			for (int i = 0; c == null && i < transform.childCount; i++)
-				c = transform.GetChild(i).gameObject.GetComponentInChildren<T>();
+				c = transform.GetChild(i).gameObject.GetComponentInChildren<T>(includeInactive);
 			return c;
 		}
 

@@ -85,7 +85,10 @@ namespace Tests
 			Assert.DoesNotContain(" Chat", Host.Type("clickShowChatDlg").Split('\n').First(l => l.StartsWith("open:")));
 			Assert.Equal(0, PlayerPrefs.GetInt("chatdlg"));
 			Assert.DoesNotContain(" Chat", Start().Split('\n').First(l => l.StartsWith("open:")));
-			Assert.Contains(" Chat", Host.Type("clickShowChatDlg").Split('\n').First(l => l.StartsWith("open:")));
+			Send("CMSG|while hidden");
+			string shown = Host.Type("clickShowChatDlg");
+			Assert.Contains(" Chat", shown.Split('\n').First(l => l.StartsWith("open:")));
+			Assert.Contains("Text: while hidden", shown);
 			Assert.Equal(1, PlayerPrefs.GetInt("chatdlg"));
 		}
 

@@ -112,7 +112,10 @@ public class PunTests
 		Assert.Equal(0, GameObject.Find("Canvas/Chat/ScrollView/Scrollbar Vertical").GetComponent<Scrollbar>().value);
 		Assert.DoesNotContain("Chat", Host.Type("clickShowChatDlg"));
 		Assert.Equal(0, PlayerPrefs.GetInt("chatdlg", 1));
-		Assert.Contains("open: Chat", Host.Type("clickShowChatDlg"));
+		game.ChatMessage("while hidden");
+		string shown = Host.Type("clickShowChatDlg");
+		Assert.Contains("open: Chat", shown);
+		Assert.Contains("Text: while hidden", shown);
 		Assert.Equal(1, PlayerPrefs.GetInt("chatdlg", 0));
 	}
 
