@@ -115,13 +115,13 @@ public static class PhotonNetwork
 			if (message["left"] != null)
 			{
 				if (link != null)
-					foreach (Photon.PunBehaviour b in Engine.Active().SelectMany(go => go.components).OfType<Photon.PunBehaviour>())
+					foreach (Photon.PunBehaviour b in Engine.Components<Photon.PunBehaviour>())
 						b.OnPhotonPlayerDisconnected(otherPlayer);
 				LeaveRoom();
 			}
 			else
 			{
-				PhotonView view = Engine.Active().SelectMany(go => go.components).OfType<PhotonView>().FirstOrDefault(v => v.viewID == (int)message["view"]);
+				PhotonView view = Engine.Components<PhotonView>().FirstOrDefault(v => v.viewID == (int)message["view"]);
 				if (view == null)
 					return;
 				view.Invoke((string)message["method"], ((JArray)message["args"]).Select(a => ((JValue)a).Value).ToArray());

@@ -49,7 +49,7 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Component
 		{
-			return Engine.Active().SelectMany(go => go.components).OfType<T>().FirstOrDefault();
+			return Engine.Components<T>().FirstOrDefault();
 		}
 	}
 
@@ -264,7 +264,7 @@ namespace UnityEngine
 		public static bool Raycast(Ray ray, out RaycastHit hit)
 		{
 			hit = new RaycastHit();
-			foreach (BoxCollider box in Engine.Active().SelectMany(go => go.components).OfType<BoxCollider>())
+			foreach (BoxCollider box in Engine.Components<BoxCollider>())
 			{
 				Vector3 c = box.transform.position;
 				if (Math.Abs(ray.origin.x - c.x) <= box.size.x / 2 && Math.Abs(ray.origin.z - c.z) <= box.size.z / 2)
@@ -469,9 +469,10 @@ namespace UnityEngine
 			c.resumeAt = wait == null ? 0 : Time.time + wait.seconds;
 		}
 
-		static List<MonoBehaviour> Behaviours()
+		/// <summary>The components of type T on active objects.</summary>
+		internal static List<T> Components<T>() where T : Component
 		{
-			return Active().SelectMany(go => go.components).OfType<MonoBehaviour>().ToList();
+			return Active().SelectMany(go => go.components).OfType<T>().ToList();
 		}
 
 		public static void Frame()
@@ -480,12 +481,12 @@ namespace UnityEngine
 			Time.time += FrameStep;
 			if (BeforeUpdate != null)
 				BeforeUpdate();
-			foreach (MonoBehaviour b in Behaviours().Where(b => !b.awoken))
+			foreach (MonoBehaviour b in Components<MonoBehaviour>().Where(b => !b.awoken))
 			{
 				b.awoken = true;
 				Call(b, "Awake");
 			}
-			List<MonoBehaviour> behaviours = Behaviours();
+			List<MonoBehaviour> behaviours = Components<MonoBehaviour>();
 			foreach (MonoBehaviour b in behaviours.Where(b => !b.started && !b.destroyed))
 			{
 				b.started = true;
