@@ -66,6 +66,14 @@ public static class Host
 		return true;
 	}
 
+	/// <summary>Reads "MODE host PORT" or "MODE join HOST PORT"; false for anything else.</summary>
+	public static bool Room(string[] mode, out bool host, out int port)
+	{
+		host = mode.Length == 3 && mode[1] == "host";
+		port = 0;
+		return (host || mode.Length == 4 && mode[1] == "join") && int.TryParse(mode[mode.Length - 1], out port);
+	}
+
 	/// <summary>Carries out one typed line and returns the screen once the scene has settled.</summary>
 	public static string Type(string line)
 	{

@@ -9,8 +9,8 @@ public static class Lan
 	public static bool Start(string[] mode)
 	{
 		int port;
-		bool host = mode.Length == 3 && mode[1] == "host";
-		if (!(host || mode.Length == 4 && mode[1] == "join") || !int.TryParse(mode[mode.Length - 1], out port))
+		bool host;
+		if (!Host.Room(mode, out host, out port))
 			return false;
 		if (host)
 			new GameObject("Server").AddComponent<Server>().StartServer(port);

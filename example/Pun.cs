@@ -10,9 +10,9 @@ public static class Pun
 {
 	public static bool Start(string[] mode)
 	{
-		int port = 0;
-		bool host = mode.Length == 3 && mode[1] == "host" && int.TryParse(mode[2], out port);
-		if (!host && !(mode.Length == 4 && mode[1] == "join" && int.TryParse(mode[3], out port)))
+		int port;
+		bool host;
+		if (!Host.Room(mode, out host, out port))
 			return false;
 		PhotonNetwork.player.name = host ? "Host" : "Guest";
 		PhotonNetwork.player.customProperties["side"] = host ? 0 : 1;
