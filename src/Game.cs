@@ -38,10 +38,10 @@ public class Game : GameInterface
 	int countRedCheckMate, countBlackCheckMate;
 	float time = 0;
 	/// <summary>
-	/// Written by the search thread and read in Update on the main thread. State 2 tells Update to
-	/// apply m_cmBestMove.
+	/// Set to 1 before a search thread starts, then written by that thread and read in Update on
+	/// the main thread. State 2 tells Update to apply m_cmBestMove.
 	/// </summary>
-	int searching = 0; // 0 nothing, 1 is started, 2 isFinished
+	volatile int searching = 0; // 0 nothing, 1 is started, 2 isFinished
 
     void Awake () {
 		mMoveGen = new MoveGenerator ();
@@ -193,6 +193,8 @@ public class Game : GameInterface
         {
             MenuScript.ShowInterstitial();
         }
+		if (thread != null && thread.IsAlive)
+			thread.Abort ();
         SceneManager.LoadScene("game");
     }
 
@@ -385,7 +387,7 @@ public class Game : GameInterface
 
 	IEnumerator effectStatus(string str) {
 		if (isFinishGame)
-			yield return null;
+			yield break;
 		GameObject obj = GameObject.Find ("Canvas").transform.Find ("Status").gameObject;
 		Image img0 = obj.GetComponent<Image> ();
 		Text text = obj.transform.GetChild (1).GetComponent<Text> ();
@@ -485,13 +487,13 @@ public class Game : GameInterface
 				updatePosPieces();
 				// Counts consecutive checks given by the computer. At five in a row the computer
 				// loses under the repeated-check rule.
-				if (checkMate (mBoard, 0) == 1) {
+				if (checkMate (mBoard, isRed ? 0 : 1) != 0) {
 					StartCoroutine (effectCheckMate ());
 					countRedCheckMate++;
 					Debug.Log ("red checkmate " + countRedCheckMate);
 					if (countRedCheckMate >= 5) {
 						StartCoroutine (effectStatus ("Chieu 5 lan lien tiep xu thua"));
-						setGameOver (1);
+						setGameOver (isRed ? 1 : -1);
 					}
 				} else {
 					countRedCheckMate = 0;
@@ -513,18 +515,19 @@ public class Game : GameInterface
                 updatePosPieces();
 				// Counts consecutive checks given by the player. At five the player loses. The
 				// computer's search then starts right after the player's move lands.
-				if (checkMate (mBoard, 1) == -1) {
+				if (checkMate (mBoard, isRed ? 1 : 0) != 0) {
 					StartCoroutine (effectCheckMate ());
 					countBlackCheckMate++;
 					Debug.Log ("black checkmate " + countBlackCheckMate);
 					if (countBlackCheckMate >= 5) {
 						StartCoroutine (effectStatus ("Chieu 5 lan lien tiep xu thua"));
-						setGameOver (-1);
+						setGameOver (isRed ? -1 : 1);
 					}
 				} else {
 					countBlackCheckMate = 0;
 				}
 				time = 0;
+				searching = 1;
 				thread = new Thread (threadSearch);
 				thread.Start ();
                 textInfo.gameObject.SetActive(true);
@@ -624,6 +627,10 @@ public class Game : GameInterface
 							effectSelect.SetActive(false);
 							MakeMove(lastX, lastY, x, y);
 							isEffectMoving = true;
+							foreach (GameObject d in arrRelatePieces) {
+								Destroy(d);
+							}
+							arrRelatePieces.Clear();
 						}
 					}
 					else {

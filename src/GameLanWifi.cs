@@ -504,7 +504,7 @@ public class GameLanWifi : GameInterface
     {
         GameObject chatObj = Instantiate(messagePrefab);
         chatObj.transform.localScale = new Vector3(1, 1, 1);
-        chatObj.transform.SetParent(chatMessageContainer);
+        chatObj.transform.SetParent(chatMessageContainer, false);
         // Keeps at most 20 messages by removing the oldest once the 21st is added.
         if(chatMessageContainer.childCount > 20)
         {
@@ -519,7 +519,8 @@ public class GameLanWifi : GameInterface
         // Empty input is ignored; the message appears locally only when the server echoes "CMSG".
         if (chatInput.text == string.Empty)
             return;
-        client.Send("CMSG|" + chatInput.text);
+        if (client)
+            client.Send("CMSG|" + chatInput.text);
         chatInput.text = string.Empty;
         return;
     }

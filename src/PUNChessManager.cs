@@ -446,7 +446,7 @@ public class PUNChessManager : Photon.PunBehaviour
 	IEnumerator effectStatus(string str)
 	{
 		if (this.isFinishGame)
-			yield return null;
+			yield break;
 		GameObject obj = GameObject.Find ("Canvas").transform.Find ("Status").gameObject;
 		Image img0 = obj.GetComponent<Image> ();
 		Text text = obj.transform.GetChild (1).GetComponent<Text> ();

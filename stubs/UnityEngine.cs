@@ -183,15 +183,30 @@ namespace UnityEngine
 
 		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
 
-		public void SetParent(Transform newParent)
+		public void SetParent(Transform newParent) { SetParent(newParent, true); }
+
+		/// <summary>With worldPositionStays the world position and scale are kept, else the local ones.</summary>
+		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
-			Vector3 world = position;
+			Vector3 world = position, scale = WorldScale(this);
 			if (parentTransform != null)
 				parentTransform.children.Remove(this);
 			parentTransform = newParent;
 			if (newParent != null)
 				newParent.children.Add(this);
+			if (!worldPositionStays)
+				return;
 			position = world;
+			Vector3 p = WorldScale(newParent);
+			localScale = new Vector3(scale.x / p.x, scale.y / p.y, scale.z / p.z);
+		}
+
+		static Vector3 WorldScale(Transform t)
+		{
+			if (t == null)
+				return new Vector3(1, 1, 1);
+			Vector3 p = WorldScale(t.parentTransform);
+			return new Vector3(p.x * t.localScale.x, p.y * t.localScale.y, p.z * t.localScale.z);
 		}
 
 		public int childCount { get { return children.Count; } }

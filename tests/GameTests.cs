@@ -117,6 +117,16 @@ public class GameTests
 		}
 	}
 
+	[Fact]
+	public void ComputersCheckAsRedShowsTheBanner()
+	{
+		Start("side=1");
+		Setup(4, 0, Define.BLACK_K, 6, 3, Define.BLACK_BING, 3, 9, Define.RED_K, 8, 1, Define.RED_XE, 0, 5, Define.RED_XE);
+		Host.Type("6 3");
+		Host.Type("6 4");
+		Assert.Contains(output, l => l.StartsWith("-- at") && l.Contains("CheckMate"));
+	}
+
 	[Theory]
 	[InlineData(0, 0, 9)]
 	[InlineData(1, 9, 0)]

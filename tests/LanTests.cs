@@ -71,7 +71,9 @@ namespace Tests
 		[Fact]
 		public void ChatAppearsOnceAfterTheEcho() {
 			Start("chatdlg=1");
+			GameObject.Find("Canvas").transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
 			Assert.Single(Host.Type("chat hello").Split('\n'), l => l.EndsWith(": hello"));
+			Assert.Equal(1f, ((GameLanWifi)Host.game).chatMessageContainer.GetChild(0).localScale.x);
 			Host.Type("chat ");
 			Assert.Equal(1, Messages());
 			for (int i = 0; i < 21; i++)
