@@ -78,50 +78,50 @@ public class Game : GameInterface
 					GameObject pie;
 					switch (mBoard [i, j]) {
 					case Define.RED_BING:
-						pie = (GameObject)Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.RED_PAO:
-						pie = (GameObject)Instantiate (piecePhaoRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (piecePhaoRed, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.RED_XE:
-						pie = (GameObject)Instantiate (pieceXeRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceXeRed, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.RED_MA:
-						pie = (GameObject)Instantiate (pieceMaRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceMaRed, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.RED_XIANG:
-						pie = (GameObject)Instantiate (pieceTinhRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceTinhRed, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.RED_SI:
-						pie = (GameObject)Instantiate (pieceSiRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceSiRed, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.RED_K:
-						pie = (GameObject)Instantiate (pieceTuongRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceTuongRed, Vector3.zero, Quaternion.identity);
 						break;
 						//black
 					case Define.BLACK_BING:
-						pie = (GameObject)Instantiate (pieceTotBlack, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceTotBlack, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.BLACK_PAO:
-						pie = (GameObject)Instantiate (piecePhaoBlack, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (piecePhaoBlack, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.BLACK_XE:
-						pie = (GameObject)Instantiate (pieceXeBlack, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceXeBlack, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.BLACK_MA:
-						pie = (GameObject)Instantiate (pieceMaBlack, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceMaBlack, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.BLACK_XIANG:
-						pie = (GameObject)Instantiate (pieceTinhBlack, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceTinhBlack, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.BLACK_SI:
-						pie = (GameObject)Instantiate (pieceSiBlack, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceSiBlack, Vector3.zero, Quaternion.identity);
 						break;
 					case Define.BLACK_K:
-						pie = (GameObject)Instantiate (pieceTuongBlack, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceTuongBlack, Vector3.zero, Quaternion.identity);
 						break;
 					default:
-						pie = (GameObject)Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity);
+						pie = Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity);
 						break;
 					}
 					pie.GetComponent<InfoObj> ().updatePos (i, j);
@@ -249,9 +249,8 @@ public class Game : GameInterface
 
 	private void MakeCpuMove(CHESSMOVE move)
 	{
-		// Same steps as MakeMove, but for the move chosen by the search. CHESSMANPOS coordinates
-		// are cast to int for indexing.
-		byte byMoveChessman = mBoard[(int)(move.From.y), (int)(move.From.x)];
+		// Same steps as MakeMove, but for the move chosen by the search.
+		byte byMoveChessman = mBoard[move.From.y, move.From.x];
 		foreach (GameObject go in arrPieces) {
 			InfoObj info = go.GetComponent<InfoObj>();
 			if (info.isOut)
@@ -263,14 +262,14 @@ public class Game : GameInterface
 			}
 		}
 		pieceDelete = null;
-		if (mBoard[(int)(move.To.y), (int)(move.To.x)] != Define.EMPTY)
+		if (mBoard[move.To.y, move.To.x] != Define.EMPTY)
 		{
 			foreach (GameObject go in arrPieces) {
 				InfoObj info = go.GetComponent<InfoObj>();
 				if (info.isOut)
 					continue;
 
-				if (info.x == move.To.x && info.y == move.To.y && info.value == mBoard[(int)(move.To.y), (int)(move.To.x)])
+				if (info.x == move.To.x && info.y == move.To.y && info.value == mBoard[move.To.y, move.To.x])
 				{
 					pieceDelete = go.transform;
 					(pieceDelete.GetComponent<InfoObj>()).isOut = true;
@@ -281,8 +280,8 @@ public class Game : GameInterface
 		}
 
 		targetMove = new Vector3(OFFX + PIECE_WIDTH * move.To.x, 0, OFFY + PIECE_HEIGHT * move.To.y);
-		mBoard[(int)(move.To.y), (int)(move.To.x)] = byMoveChessman;
-		mBoard[(int)(move.From.y), (int)(move.From.x)] = Define.EMPTY;
+		mBoard[move.To.y, move.To.x] = byMoveChessman;
+		mBoard[move.From.y, move.From.x] = Define.EMPTY;
 
 		if (isMoveFirst) {
 			// save state for back operation
@@ -348,14 +347,14 @@ public class Game : GameInterface
 		for (int j = 0; j < nGenMoveCount; j++) {
 			CHESSMANPOS To = mMoveGen.m_MoveList[0][j].To;
 			CHESSMANPOS From = mMoveGen.m_MoveList[0][j].From;
-			if (position [(int)To.y, (int)To.x] == Define.RED_K && nSide == Define.BLACK) {
+			if (position [To.y, To.x] == Define.RED_K && nSide == Define.BLACK) {
 				battleEffect1.SetActive (true);
 				battleEffect1.transform.position = new Vector3 (OFFX + PIECE_WIDTH * To.x, 1.1f, OFFY + PIECE_HEIGHT * To.y);
 				battleEffect2.SetActive (true);
 				battleEffect2.transform.position = new Vector3 (OFFX + PIECE_WIDTH * From.x, 1.1f, OFFY + PIECE_HEIGHT * From.y);
 				return 1;
 			}
-			if (position [(int)To.y, (int)To.x] == Define.BLACK_K && nSide != Define.BLACK) {
+			if (position [To.y, To.x] == Define.BLACK_K && nSide != Define.BLACK) {
 				battleEffect1.SetActive (true);
 				battleEffect1.transform.position = new Vector3 (OFFX + PIECE_WIDTH * To.x, 1.1f, OFFY + PIECE_HEIGHT * To.y);
 				battleEffect2.SetActive (true);
@@ -569,7 +568,7 @@ public class Game : GameInterface
 							int nGenMoveCount = mMoveGen.CreateRelateeMove(mBoard, mBoard[y, x], y, x, 0, Define.RED);
 							for (int i = 0; i < nGenMoveCount; i++) {
 								CHESSMANPOS To = mMoveGen.m_MoveList[0][i].To;
-								GameObject rl = (GameObject)Instantiate(pieceRelated, new Vector3(OFFX + PIECE_WIDTH * To.x, 0.1f, OFFY + PIECE_HEIGHT * To.y), Quaternion.identity);
+								GameObject rl = Instantiate(pieceRelated, new Vector3(OFFX + PIECE_WIDTH * To.x, 0.1f, OFFY + PIECE_HEIGHT * To.y), Quaternion.identity);
 								arrRelatePieces.Add(rl);
 							}
 							effectSelect.SetActive(true);
@@ -617,7 +616,7 @@ public class Game : GameInterface
 							int nGenMoveCount = mMoveGen.CreateRelateeMove(mBoard, mBoard[y, x], y, x, 0, Define.BLACK);
 							for (int i = 0; i < nGenMoveCount; i++) {
 								CHESSMANPOS To = mMoveGen.m_MoveList[0][i].To;
-								GameObject rl = (GameObject)Instantiate(pieceRelated, new Vector3(OFFX + PIECE_WIDTH * To.x, 0.1f, OFFY + PIECE_HEIGHT * To.y), Quaternion.identity);
+								GameObject rl = Instantiate(pieceRelated, new Vector3(OFFX + PIECE_WIDTH * To.x, 0.1f, OFFY + PIECE_HEIGHT * To.y), Quaternion.identity);
 								arrRelatePieces.Add(rl);
 							}
 							effectSelect.SetActive(true);

@@ -79,64 +79,64 @@ public class GameLanWifi : GameInterface
                     GameObject pieceObj;
 					switch (mBoard [i, j]) {
 					case 14:
-                        pieceObj = Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 11:
-                        pieceObj = Instantiate (piecePhaoRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (piecePhaoRed, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 9:
-                        pieceObj = Instantiate (pieceXeRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceXeRed, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 10:
-                        pieceObj = Instantiate (pieceMaRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceMaRed, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 13:
-                        pieceObj = Instantiate (pieceTinhRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceTinhRed, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 12:
-                        pieceObj = Instantiate (pieceSiRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceSiRed, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 8:
-                        pieceObj = Instantiate (pieceTuongRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceTuongRed, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 7:
-                        pieceObj = Instantiate (pieceTotBlack, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceTotBlack, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 4:
-                        pieceObj = Instantiate (piecePhaoBlack, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (piecePhaoBlack, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 2:
-                        pieceObj = Instantiate (pieceXeBlack, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceXeBlack, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 3:
-                        pieceObj = Instantiate (pieceMaBlack, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceMaBlack, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 6:
-                        pieceObj = Instantiate (pieceTinhBlack, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceTinhBlack, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 5:
-                        pieceObj = Instantiate (pieceSiBlack, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceSiBlack, Vector3.zero, Quaternion.identity);
 						break;
 
 					case 1:
-                        pieceObj = Instantiate (pieceTuongBlack, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate (pieceTuongBlack, Vector3.zero, Quaternion.identity);
 						break;
 
                     // An unknown code still gets a red pawn model so pieceObj is always assigned.
                     default:
-                        pieceObj = Instantiate(pieceTotRed, Vector3.zero, Quaternion.identity) as GameObject;
+                        pieceObj = Instantiate(pieceTotRed, Vector3.zero, Quaternion.identity);
                         break;
 
                 }
@@ -354,7 +354,7 @@ public class GameLanWifi : GameInterface
 								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, 1);
 								for (int i = 0; i < nMoveCount; i++) {
 									CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].To;
-									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity) as GameObject;
+									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity);
 									arrRelatePieces.Add (objRelate);
 								}
 
@@ -413,7 +413,7 @@ public class GameLanWifi : GameInterface
 								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, 0);
 								for (int i = 0; i < nMoveCount; i++) {
 									CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].To;
-									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity) as GameObject;
+									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity);
 									arrRelatePieces.Add (objRelate);
 								}
 
