@@ -57,7 +57,7 @@ public class Game : GameInterface
         AvatarImage.sprite = imgs[level - 3];
         mSearchEngine.SetSearchDepth (level);
 		
-		mBoard = new byte[10, 9];
+		mBoard = new byte[Define.nChessBoardRow, Define.nChessBoardCol];
 			
 		arrStateBoard = new List<byte[,]> ();
 		
@@ -71,8 +71,8 @@ public class Game : GameInterface
 		isFinishGame = false;
 		// Creates one GameObject for each non-empty starting square. Later code finds pieces by
 		// value and square, not by reference.
-		for (int i = 0; i < 10; i++) {
-			for (int j = 0; j < 9; j++) {
+		for (int i = 0; i < Define.nChessBoardRow; i++) {
+			for (int j = 0; j < Define.nChessBoardCol; j++) {
 				if (Define.byInitChessBoard [i, j] != Define.EMPTY) {
 					mBoard [i, j] = Define.byInitChessBoard [i, j];
 					GameObject pie;
@@ -304,8 +304,8 @@ public class Game : GameInterface
             go.SetActive(false);
             info.isOut = true;
         }
-		for (int i = 0; i < 10; i++) {
-			for (int j = 0; j < 9; j++) {
+		for (int i = 0; i < Define.nChessBoardRow; i++) {
+			for (int j = 0; j < Define.nChessBoardCol; j++) {
 				if (mBoard[i, j] != Define.EMPTY) {
 					foreach (GameObject go in arrPieces) {
 						InfoObj info = go.GetComponent<InfoObj>();
@@ -369,9 +369,9 @@ public class Game : GameInterface
 
     void saveStateBoard()
     {
-		byte[,] boardClone = new byte[10, 9];
-		for (int i = 0; i < 10; i++) {
-			for (int j = 0; j < 9; j++) {
+		byte[,] boardClone = new byte[Define.nChessBoardRow, Define.nChessBoardCol];
+		for (int i = 0; i < Define.nChessBoardRow; i++) {
+			for (int j = 0; j < Define.nChessBoardCol; j++) {
 				boardClone[i, j] = mBoard[i, j];
 			}
 		}
@@ -442,9 +442,9 @@ public class Game : GameInterface
         indexStateBorad--;
         byte[,] tempArr = arrStateBoard[indexStateBorad];
         
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < Define.nChessBoardRow; i++)
         {
-            for (int j = 0; j < 9; j++)
+            for (int j = 0; j < Define.nChessBoardCol; j++)
             {
 				mBoard[i,j] = tempArr[i,j];
             }
@@ -486,7 +486,7 @@ public class Game : GameInterface
 				updatePosPieces();
 				// Counts consecutive checks given by the computer. At five in a row the computer
 				// loses under the repeated-check rule.
-				if (checkMate (mBoard, isRed ? 0 : 1) != 0) {
+				if (checkMate (mBoard, isRed ? Define.BLACK : Define.RED) != 0) {
 					StartCoroutine (effectCheckMate ());
 					countRedCheckMate++;
 					Debug.Log ("red checkmate " + countRedCheckMate);
@@ -514,7 +514,7 @@ public class Game : GameInterface
                 updatePosPieces();
 				// Counts consecutive checks given by the player. At five the player loses. The
 				// computer's search then starts right after the player's move lands.
-				if (checkMate (mBoard, isRed ? 1 : 0) != 0) {
+				if (checkMate (mBoard, isRed ? Define.RED : Define.BLACK) != 0) {
 					StartCoroutine (effectCheckMate ());
 					countBlackCheckMate++;
 					Debug.Log ("black checkmate " + countBlackCheckMate);
@@ -547,7 +547,7 @@ public class Game : GameInterface
 				// truncate to 0, and the range check catches the rest.
 				int x = (int)((hit.point.x - OFFX + PIECE_WIDTH/2) / PIECE_WIDTH);
 				int y = (int)((hit.point.z - OFFY + PIECE_HEIGHT/2) / PIECE_HEIGHT);
-				if (x < 0 || y < 0 || x >= 9 || y >= 10) {
+				if (x < 0 || y < 0 || x >= Define.nChessBoardCol || y >= Define.nChessBoardRow) {
 					isSelectPiece = false;
 					return;
 				}

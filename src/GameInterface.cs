@@ -104,8 +104,8 @@ public class GameInterface: MonoBehaviour
 				go.GetComponent<InfoObj>().isChecked = false;
 			}
 		}
-		for (int i = 0; i < 10; i++) {
-			for (int j = 0; j < 9; j++) {
+		for (int i = 0; i < Define.nChessBoardRow; i++) {
+			for (int j = 0; j < Define.nChessBoardCol; j++) {
 				if (mBoard[i, j] != Define.EMPTY) {
 					foreach (GameObject go in arrPieces) {
 						InfoObj info = go.GetComponent<InfoObj>();

@@ -27,7 +27,7 @@ public class GameLanWifi : GameInterface
 		mMoveGen = new MoveGenerator ();
 		// Ten rows by nine columns; a zero cell means empty, nonzero values are piece codes from
 		// Define.
-		mBoard = new byte[10, 9];
+		mBoard = new byte[Define.nChessBoardRow, Define.nChessBoardCol];
 
 		arrPieces = new List<GameObject> ();
 		arrRelatePieces = new List<GameObject> ();
@@ -70,67 +70,67 @@ public class GameLanWifi : GameInterface
 		isMyTurn = isRed;
 
 		Transform boardTransform = GameObject.Find ("Board").transform;
-		for (int i = 0; i < 10; i++) {
-			for (int j = 0; j < 9; j++) {
+		for (int i = 0; i < Define.nChessBoardRow; i++) {
+			for (int j = 0; j < Define.nChessBoardCol; j++) {
 				// Only nonzero cells get a piece object; codes 8 and 1 are the kings that
 				// checkMate looks for.
-				if (Define.byInitChessBoard [i, j] != 0) {
+				if (Define.byInitChessBoard [i, j] != Define.EMPTY) {
 					mBoard [i, j] = Define.byInitChessBoard [i, j];
                     GameObject pieceObj;
 					switch (mBoard [i, j]) {
-					case 14:
+					case Define.RED_BING:
                         pieceObj = Instantiate (pieceTotRed, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 11:
+					case Define.RED_PAO:
                         pieceObj = Instantiate (piecePhaoRed, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 9:
+					case Define.RED_XE:
                         pieceObj = Instantiate (pieceXeRed, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 10:
+					case Define.RED_MA:
                         pieceObj = Instantiate (pieceMaRed, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 13:
+					case Define.RED_XIANG:
                         pieceObj = Instantiate (pieceTinhRed, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 12:
+					case Define.RED_SI:
                         pieceObj = Instantiate (pieceSiRed, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 8:
+					case Define.RED_K:
                         pieceObj = Instantiate (pieceTuongRed, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 7:
+					case Define.BLACK_BING:
                         pieceObj = Instantiate (pieceTotBlack, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 4:
+					case Define.BLACK_PAO:
                         pieceObj = Instantiate (piecePhaoBlack, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 2:
+					case Define.BLACK_XE:
                         pieceObj = Instantiate (pieceXeBlack, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 3:
+					case Define.BLACK_MA:
                         pieceObj = Instantiate (pieceMaBlack, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 6:
+					case Define.BLACK_XIANG:
                         pieceObj = Instantiate (pieceTinhBlack, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 5:
+					case Define.BLACK_SI:
                         pieceObj = Instantiate (pieceSiBlack, Vector3.zero, Quaternion.identity);
 						break;
 
-					case 1:
+					case Define.BLACK_K:
                         pieceObj = Instantiate (pieceTuongBlack, Vector3.zero, Quaternion.identity);
 						break;
 
@@ -215,7 +215,7 @@ public class GameLanWifi : GameInterface
 		//an quan khac
 		pieceDelete = null;
 		// The captured piece is flagged out here, before the animation, so later lookups skip it.
-		if (mBoard [nToY, nToX] != 0) {
+		if (mBoard [nToY, nToX] != Define.EMPTY) {
 			foreach (GameObject piece in arrPieces) {
 				InfoObj info = piece.GetComponent<InfoObj> ();
 				if (info.isOut) {
@@ -234,13 +234,13 @@ public class GameLanWifi : GameInterface
 
 		// The board is updated at once even though the visual move finishes later.
 		mBoard [nToY, nToX] = nChessman;
-		mBoard [nFromY, nFromX] = 0;
+		mBoard [nFromY, nFromX] = Define.EMPTY;
         SoundManger.Instance.playSoundMoving();
 	}
 
 	/// <summary>
-	/// Returns 1 when a move for side 0 lands on code 8, -1 when a move for any other side lands on
-	/// code 1, otherwise 0; it also shows or hides the two battle markers.
+	/// Returns 1 when a black move lands on the red king, -1 when a move for any other side lands on
+	/// the black king, otherwise 0; it also shows or hides the two battle markers.
 	/// </summary>
 	int checkMate(byte[,] position, int nSide){
 
@@ -251,14 +251,14 @@ public class GameLanWifi : GameInterface
 			CHESSMANPOS stSrc = mMoveGen.m_MoveList [0] [i].To;
 			//lay vi tri cua quan co dang bi chieu
 			CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].From;
-			if (position [stSrc.y, stSrc.x] == 8 && nSide == 0) {
+			if (position [stSrc.y, stSrc.x] == Define.RED_K && nSide == Define.BLACK) {
 				battleEffect1.SetActive (true);
 				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stSrc.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stSrc.y);
 				battleEffect2.SetActive (true);
 				battleEffect2.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y);
 				
 				return 1;
-			} else if (position [stSrc.y, stSrc.x] == 1 && nSide != 0) {
+			} else if (position [stSrc.y, stSrc.x] == Define.BLACK_K && nSide != Define.BLACK) {
 				battleEffect1.SetActive (true);
 				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stSrc.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stSrc.y);
 				battleEffect2.SetActive(true);
@@ -305,7 +305,7 @@ public class GameLanWifi : GameInterface
 				winTime = Time.time;
 
 				// Checked after every finished move, whichever side moved.
-				if (checkMate (mBoard, 1) != 0 || checkMate (mBoard, 0) != 0) {
+				if (checkMate (mBoard, Define.RED) != 0 || checkMate (mBoard, Define.BLACK) != 0) {
 					StartCoroutine(effectCheckMate ());	
 				}
 			}
@@ -329,14 +329,14 @@ public class GameLanWifi : GameInterface
 					int posY = (int)((hit.point.z - Game.OFFY + Game.PIECE_HEIGHT / 2) / Game.PIECE_HEIGHT);
 
 					// A click outside the 9 by 10 grid drops the current selection.
-					if (posX < 0 || posY < 0 || posX >= 9 || posY >= 10) {
+					if (posX < 0 || posY < 0 || posX >= Define.nChessBoardCol || posY >= Define.nChessBoardRow) {
 						isSelectPiece = false;
 						return;
 					}
 
 					if (isRed) {
 						//*********************************TOI LA QUAN DO***********************
-						if (mBoard [posY, posX] != 0) {
+						if (mBoard [posY, posX] != Define.EMPTY) {
 							if (Define.IsRed (mBoard [posY, posX])) {
 								//quan co do
 								isSelectPiece = true;
@@ -348,10 +348,9 @@ public class GameLanWifi : GameInterface
 								}
 								arrRelatePieces.Clear ();
 
-								// The last argument selects the side (1 here for red, 0 for
-								// black); the possible moves land in m_MoveList[0] and each gets a
-								// marker.
-								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, 1);
+								// The last argument selects the side; the possible moves land in
+								// m_MoveList[0] and each gets a marker.
+								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, Define.RED);
 								for (int i = 0; i < nMoveCount; i++) {
 									CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].To;
 									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity);
@@ -397,7 +396,7 @@ public class GameLanWifi : GameInterface
 					} else {
 						//*********************************TOI LA QUAN DEN***********************
 
-						if (mBoard [posY, posX] != 0) {
+						if (mBoard [posY, posX] != Define.EMPTY) {
 							if (Define.IsBlack (mBoard [posY, posX])) {
                                 SoundManger.Instance.playSoundChoosePiece();
                                 //quan co grey
@@ -410,7 +409,7 @@ public class GameLanWifi : GameInterface
 								}
 								arrRelatePieces.Clear ();
 
-								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, 0);
+								int nMoveCount = mMoveGen.CreateRelateeMove (mBoard, mBoard [posY, posX], posY, posX, 0, Define.BLACK);
 								for (int i = 0; i < nMoveCount; i++) {
 									CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].To;
 									GameObject objRelate = Instantiate (pieceRelated, new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 0.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y), Quaternion.identity);
@@ -482,7 +481,7 @@ public class GameLanWifi : GameInterface
 		if (!IsOnBoard (startX, startY) || !IsOnBoard (endX, endY)) {
 			return;
 		}
-		if (mBoard [startY, startX] == 0 || !mMoveGen.IsValidMove (mBoard, startX, startY, endX, endY)) {
+		if (mBoard [startY, startX] == Define.EMPTY || !mMoveGen.IsValidMove (mBoard, startX, startY, endX, endY)) {
 			return;
 		}
 		MakeMove (startX, startY, endX, endY);
@@ -497,7 +496,7 @@ public class GameLanWifi : GameInterface
 	}
 
 	private bool IsOnBoard(int x, int y){
-		return x >= 0 && y >= 0 && x < 9 && y < 10;
+		return x >= 0 && y >= 0 && x < Define.nChessBoardCol && y < Define.nChessBoardRow;
 	}
 
     public void ChatMessage(string msg)

@@ -377,9 +377,9 @@ public class PUNChessManager : Photon.PunBehaviour
         {
             CHESSMANPOS posTo = mMoveGen.m_MoveList[0][i].To;
 			CHESSMANPOS posFrom = mMoveGen.m_MoveList[0][i].From;
-            // Side 0 attacking the red king returns 1 and side 1 attacking the black king returns
-            // -1; the battle effects mark the attacker and the target square.
-            if (position[posTo.y, posTo.x] == Define.RED_SHUAI && nSide == 0)
+            // Black attacking the red king returns 1 and red attacking the black king returns -1;
+            // the battle effects mark the attacker and the target square.
+            if (position[posTo.y, posTo.x] == Define.RED_SHUAI && nSide == Define.BLACK)
 			{
 				battleEffect1.SetActive(true);
 				battleEffect1.transform.position = new Vector3(Game.OFFX + Game.PIECE_WIDTH * posTo.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * posTo.y);
@@ -388,7 +388,7 @@ public class PUNChessManager : Photon.PunBehaviour
 				battleEffect2.transform.position = new Vector3(Game.OFFX + Game.PIECE_WIDTH * posFrom.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * posFrom.y);
                 return 1;
 			}
-            if (position[posTo.y, posTo.x] == Define.BLACK_JIANG && nSide != 0)
+            if (position[posTo.y, posTo.x] == Define.BLACK_JIANG && nSide != Define.BLACK)
 			{
 				battleEffect1.SetActive(true);
 				battleEffect1.transform.position = new Vector3(Game.OFFX + Game.PIECE_WIDTH * posTo.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * posTo.y);
@@ -518,7 +518,7 @@ public class PUNChessManager : Photon.PunBehaviour
 				updatePosPieces();
 
 				// Both sides are tested each time, since a move can expose either king.
-				if( checkMate(mBoard, 0) == 0 && checkMate(mBoard, 1) == 0)
+				if( checkMate(mBoard, Define.BLACK) == 0 && checkMate(mBoard, Define.RED) == 0)
 				{
 					StartCoroutine(effectStatus( isMyTurn? "Your Turn": " Opponent's Turn"));
 				}
@@ -579,9 +579,8 @@ public class PUNChessManager : Photon.PunBehaviour
 							}
 							arrRelatePieces.Clear();
 							
-							// The last argument gives the side whose moves are shown, 1 for red
-							// and 0 for black, the reverse of checkMate's numbering.
-							int nCount = mMoveGen.CreateRelateeMove(mBoard, mBoard[nGoalY, nGoalX], nGoalY, nGoalX, 0, 1);
+							// The last argument gives the side whose moves are shown.
+							int nCount = mMoveGen.CreateRelateeMove(mBoard, mBoard[nGoalY, nGoalX], nGoalY, nGoalX, 0, Define.RED);
 							for (int i = 0; i < nCount; i++)
 							{
 								CHESSMANPOS posTo = mMoveGen.m_MoveList[0][i].To;
@@ -650,7 +649,7 @@ public class PUNChessManager : Photon.PunBehaviour
 							}
 							arrRelatePieces.Clear();
 							
-							int nCount = mMoveGen.CreateRelateeMove(mBoard, mBoard[nGoalY, nGoalX], nGoalY, nGoalX, 0, 0);
+							int nCount = mMoveGen.CreateRelateeMove(mBoard, mBoard[nGoalY, nGoalX], nGoalY, nGoalX, 0, Define.BLACK);
 							for (int i = 0; i < nCount; i++)
 							{
 								CHESSMANPOS posTo = mMoveGen.m_MoveList[0][i].To;
