@@ -51,18 +51,18 @@ public class GameInterface: MonoBehaviour
     protected int isGameOver(byte[,] position)
     {
         int x, y;
-        bool r_s = false, r_m = false;
+        bool redKingFound = false, blackKingFound = false;
         for (y = 7; y < 10; y++)
         {
             for (x = 3; x < 6; x++)
             {
                 if (position[y, x] == Define.BLACK_K)
                 {
-                    r_m = true;
+                    blackKingFound = true;
                 }
                 if (position[y, x] == Define.RED_K)
                 {
-                    r_s = true;
+                    redKingFound = true;
                 }
             }
         }
@@ -72,18 +72,18 @@ public class GameInterface: MonoBehaviour
             {
                 if (position[y, x] == Define.BLACK_K)
                 {
-                    r_m = true;
+                    blackKingFound = true;
                 }
                 if (position[y, x] == Define.RED_K)
                 {
-                    r_s = true;
+                    redKingFound = true;
                 }
             }
         }
-        if (r_s && r_m)
+        if (redKingFound && blackKingFound)
             return 0;
         isFinishGame = true;
-        if (r_s == true)
+        if (redKingFound == true)
             return 1;
         return -1;
 

@@ -154,8 +154,8 @@ public class GameLanWifi : GameInterface
         // Chat panel visibility is kept in PlayerPrefs under "chatdlg"; it defaults to shown (1)
         // when never saved.
         bool dlgShow = PlayerPrefs.GetInt("chatdlg", 1) > 0;
-        GameObject chatTransform = GameObject.Find("Canvas").transform.Find("Chat").gameObject;
-        chatTransform.SetActive(dlgShow);
+        GameObject chatDlg = GameObject.Find("Canvas").transform.Find("Chat").gameObject;
+        chatDlg.SetActive(dlgShow);
     }
 
 	public void showToast(string str){
@@ -181,17 +181,17 @@ public class GameLanWifi : GameInterface
 
     public void clickShowChatDlg()
     {
-        GameObject chatTransform = GameObject.Find("Canvas").transform.Find("Chat").gameObject;
-        if (chatTransform.activeInHierarchy)
+        GameObject chatDlg = GameObject.Find("Canvas").transform.Find("Chat").gameObject;
+        if (chatDlg.activeInHierarchy)
         {
-            chatTransform.SetActive(false);
+            chatDlg.SetActive(false);
         }
         else
         {
-            chatTransform.SetActive(true);
+            chatDlg.SetActive(true);
         }
         // Saves the state after toggling, so the next game opens the chat the same way.
-        PlayerPrefs.SetInt("chatdlg", chatTransform.activeInHierarchy ? 1 : 0);
+        PlayerPrefs.SetInt("chatdlg", chatDlg.activeInHierarchy ? 1 : 0);
         PlayerPrefs.Save();
     }
 
@@ -248,21 +248,21 @@ public class GameLanWifi : GameInterface
 
 		for (int i = 0; i < nGenMoveCount; i++) {
 			// To is the attacked square and From the attacking piece; the markers go on both.
-			CHESSMANPOS stSrc = mMoveGen.m_MoveList [0] [i].To;
+			CHESSMANPOS posTo = mMoveGen.m_MoveList [0] [i].To;
 			//lay vi tri cua quan co dang bi chieu
-			CHESSMANPOS stDst = mMoveGen.m_MoveList [0] [i].From;
-			if (position [stSrc.y, stSrc.x] == Define.RED_K && nSide == Define.BLACK) {
+			CHESSMANPOS posFrom = mMoveGen.m_MoveList [0] [i].From;
+			if (position [posTo.y, posTo.x] == Define.RED_K && nSide == Define.BLACK) {
 				battleEffect1.SetActive (true);
-				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stSrc.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stSrc.y);
+				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * posTo.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * posTo.y);
 				battleEffect2.SetActive (true);
-				battleEffect2.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y);
+				battleEffect2.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * posFrom.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * posFrom.y);
 				
 				return 1;
-			} else if (position [stSrc.y, stSrc.x] == Define.BLACK_K && nSide != Define.BLACK) {
+			} else if (position [posTo.y, posTo.x] == Define.BLACK_K && nSide != Define.BLACK) {
 				battleEffect1.SetActive (true);
-				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stSrc.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stSrc.y);
+				battleEffect1.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * posTo.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * posTo.y);
 				battleEffect2.SetActive(true);
-				battleEffect2.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * stDst.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * stDst.y);
+				battleEffect2.transform.position =  new Vector3 (Game.OFFX + Game.PIECE_WIDTH * posFrom.x, 1.1f, Game.OFFY + Game.PIECE_HEIGHT * posFrom.y);
 				
 				return -1;
 			}

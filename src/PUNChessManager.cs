@@ -409,7 +409,7 @@ public class PUNChessManager : Photon.PunBehaviour
     
     int isGameOver(byte[,] position)
     {
-        bool bRedWin = false, bBlackWin = false;
+        bool redKingFound = false, blackKingFound = false;
         int i, j;
         // Both palaces are scanned, rows 7 to 9 and 0 to 2 in columns 3 to 5, because the board is
         // shared and either king may be in either palace depending on the layout.
@@ -417,27 +417,27 @@ public class PUNChessManager : Photon.PunBehaviour
             for (j = 3; j < 6; j++)
             {
                 if(position[i, j] == Define.BLACK_JIANG)
-                    bBlackWin = true;
+                    blackKingFound = true;
                 if(position[i, j] == Define.RED_SHUAI)
-                    bRedWin = true;
+                    redKingFound = true;
             }
 
         for (i = 0; i < 3; i++)
             for (j = 3; j < 6; j++)
             {
                 if (position[i, j] == Define.BLACK_JIANG)
-                    bBlackWin = true;
+                    blackKingFound = true;
                 if (position[i, j] == Define.RED_SHUAI)
-                    bRedWin = true;
+                    redKingFound = true;
             }
-        if (bRedWin && bBlackWin)
+        if (redKingFound && blackKingFound)
             return Define.NONE;
 
 		// Reaching here means a king is gone, so isFinishGame stops Update from taking further
 		// input or animation.
 		this.isFinishGame = true;
 
-        if (bRedWin)
+        if (redKingFound)
             return 1;
 
 		return -1;
